@@ -1,0 +1,7 @@
+namespace PackageAdvicesService.Entities
+{
+    public class MsiTable
+    {
+        public string Name { get; set; }
+    }
+}

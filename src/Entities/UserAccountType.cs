@@ -1,0 +1,7 @@
+namespace PackageAdvicesService.Entities
+{
+    public enum UserAccountType
+    {
+        Google
+    }
+}
