@@ -1,6 +1,6 @@
 // Stand-in for the PA service, which is not part of this project: IPAService in memory. Tables and
 // moderators come from its settings; any non-empty access token may create advice, moderators may also
-// edit, no token gets nothing. Refusals return false.
+// edit, no token gets nothing. Refusals return false. Subscribers are kept per session.
 namespace PackageAdvicesService
 {
     using System;
@@ -24,7 +24,7 @@ namespace PackageAdvicesService
         private readonly List<string> tables;
         private readonly List<string> moderators;
         private readonly Dictionary<int, StoredAdvice> advices = new Dictionary<int, StoredAdvice>();
-        private readonly List<IPAServiceCallback> subscribers = new List<IPAServiceCallback>();
+        private readonly Dictionary<string, IPAServiceCallback> subscribers = new Dictionary<string, IPAServiceCallback>();
         private int lastId;
 
         public PAService(IEnumerable<string> tables, IEnumerable<string> moderators)
@@ -37,7 +37,7 @@ namespace PackageAdvicesService
                                                        string applicationCode, List<string> msiTableNameList)
         {
             List<FindAdviceResult> results;
-            IPAServiceCallback[] callbacks;
+            KeyValuePair<string, IPAServiceCallback>[] callbacks;
             lock (sync)
             {
                 results = msiTableNameList.Select(table => new FindAdviceResult
@@ -52,13 +52,13 @@ namespace PackageAdvicesService
             {
                 try
                 {
-                    callback.OnShowTips(results);
+                    callback.Value.OnShowTips(results);
                 }
                 catch (Exception ex) when (ex is CommunicationException || ex is TimeoutException)
                 {
                     lock (sync)
                     {
-                        subscribers.Remove(callback);
+                        subscribers.Remove(callback.Key);
                     }
                 }
             }
@@ -132,20 +132,16 @@ namespace PackageAdvicesService
             var callback = OperationContext.Current.GetCallbackChannel<IPAServiceCallback>();
             lock (sync)
             {
-                if (!subscribers.Contains(callback))
-                {
-                    subscribers.Add(callback);
-                }
+                subscribers[OperationContext.Current.SessionId] = callback;
                 return true;
             }
         }
 
         public bool Unsubscribe()
         {
-            var callback = OperationContext.Current.GetCallbackChannel<IPAServiceCallback>();
             lock (sync)
             {
-                return subscribers.Remove(callback);
+                return subscribers.Remove(OperationContext.Current.SessionId);
             }
         }
 
