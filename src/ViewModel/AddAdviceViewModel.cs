@@ -67,6 +67,36 @@ namespace PackageAdvicesWpfLib.ViewModel
 			}
 		}
 
+		public string Subject
+		{
+			get { return advice.Subject; }
+			set
+			{
+				advice.Subject = value;
+				RaisePropertyChanged("Subject");
+			}
+		}
+
+		public string Description
+		{
+			get { return advice.Description; }
+			set
+			{
+				advice.Description = value;
+				RaisePropertyChanged("Description");
+			}
+		}
+
+		public string Link
+		{
+			get { return advice.Link; }
+			set
+			{
+				advice.Link = value;
+				RaisePropertyChanged("Link");
+			}
+		}
+
 		public Advice TableAdvice
 		{
 			get { return advice; }
