@@ -32,12 +32,12 @@ namespace PackageAdvicesWpfLib.Tests
         }
 
         [Fact]
-        public void CodeFromTheRedirectYieldsTheTokens()
+        public async Task CodeFromTheRedirectYieldsTheTokens()
         {
             var state = SignIn("code=moderator");
             Assert.Equal("moderator", state.AccessToken);
             Assert.Equal("moderator", state.RefreshToken);
-            Assert.Contains("close this window", browser.Result);
+            Assert.Contains("close this window", await browser);
         }
 
         [Fact]
