@@ -194,10 +194,11 @@ namespace PackageAdvicesWpfLib.ViewModel
 			if (selectedTablesList != null)
 			{
 				// Replaces the whole selection. Cast throws InvalidCastException if any element is
-				// not a ComboItemWithCheck. No name notification is raised here.
+				// not a ComboItemWithCheck.
 				selectedMsiTables.Clear();
 				var comboItemWithChecks = selectedTablesList.Cast<ComboItemWithCheck>().ToList();
 				comboItemWithChecks.ForEach(table => selectedMsiTables.Add(table));
+				RaisePropertyChanged("SelectedMsiTablesNames");
 			}
 		}
 
@@ -248,9 +249,13 @@ namespace PackageAdvicesWpfLib.ViewModel
 			SelectedMsiTables.ForEach(item => tNames.Add(item.Name));
 			try
 			{
-				paServiceClient.SubmitTableAdvice(currentUser.AccessToken, currentUser.RefreshToken,
-												  UserAccountType.Google, string.Empty, tNames, TableAdvice);
-				// This is reached only when the service call did not throw.
+				if (!paServiceClient.SubmitTableAdvice(currentUser.AccessToken, currentUser.RefreshToken,
+													   UserAccountType.Google, string.Empty, tNames, TableAdvice))
+				{
+					MessageBox.Show(Application.Current.MainWindow, "Advice was not added.", "Error");
+					return;
+				}
+				// This is reached only when the service accepted the advice.
 				if (index > -1)
 				{
 					items.RemoveAt(index);

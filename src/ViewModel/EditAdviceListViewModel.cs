@@ -55,7 +55,7 @@ namespace PackageAdvicesWpfLib.ViewModel
 		private ICommand approveAdviceCommand;
 		public ICommand ApproveAdviceCommand
 		{
-			get { return approveAdviceCommand ?? (approveAdviceCommand = new DelegateCommandNew(ApproveAdvice, o => true)); }
+			get { return approveAdviceCommand ?? (approveAdviceCommand = new DelegateCommandNew(ApproveAdvice, o => SelectedAdvice != null)); }
 		}
 
 		public bool ApproveAdviceCommandVisible
@@ -67,8 +67,12 @@ namespace PackageAdvicesWpfLib.ViewModel
 		{
 			try
 			{
-				paServiceClient.ApproveTableAdvice(currentUser.AccessToken, currentUser.RefreshToken,
-												   UserAccountType.Google, string.Empty, SelectedAdvice);
+				if (!paServiceClient.ApproveTableAdvice(currentUser.AccessToken, currentUser.RefreshToken,
+														UserAccountType.Google, string.Empty, SelectedAdvice))
+				{
+					MessageBox.Show(Application.Current.MainWindow, "Advice was not approved.", "Error");
+					return;
+				}
 				// Reloads from the service so the approved advice leaves the pending list.
 				Tips = GetNotModeratedTips();
 				MessageBox.Show(Application.Current.MainWindow, "Advice successfully approved.", "Info");

@@ -242,7 +242,7 @@ namespace PackageAdvicesWpfLib.ViewModel
             task = task.ContinueWith(auth => RemoveLoginTab());
             task.ContinueWith(auth1 =>
             {
-                if (googleUser.UserPermissions != null && googleUser.UserPermissions.Cancreate)
+                if (googleUser.UserPermissions != null && googleUser.UserPermissions.Canedit)
                 {
                     Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                     {
@@ -291,7 +291,10 @@ namespace PackageAdvicesWpfLib.ViewModel
             var loginPageIdx = items.ToList().FindIndex(item => item is LoginViewModel);
             Application.Current.Dispatcher.BeginInvoke(new Action(() =>
             {
-                SelectedIndex = loginPageIdx;
+                if (loginPageIdx > -1)
+                {
+                    SelectedIndex = loginPageIdx;
+                }
             }), new object[0]);
 
             return loginPageIdx > -1;
@@ -324,10 +327,12 @@ namespace PackageAdvicesWpfLib.ViewModel
                 if (authenticator.State.AccessToken != null)
                 {
                     var accessUserInfo = "https://www.googleapis.com/oauth2/v1/userinfo?access_token=" + authenticator.State.AccessToken;
-                    var client = new System.Net.Http.HttpClient();
-                    var stream = client.GetStreamAsync(accessUserInfo).Result;
-                    var ser = new DataContractJsonSerializer(typeof(GoogleUser));
-                    googleUser = (GoogleUser)ser.ReadObject(stream);
+                    using (var client = new System.Net.Http.HttpClient())
+                    using (var stream = client.GetStreamAsync(accessUserInfo).Result)
+                    {
+                        var ser = new DataContractJsonSerializer(typeof(GoogleUser));
+                        googleUser = (GoogleUser)ser.ReadObject(stream);
+                    }
                     googleUser.AccessToken = authenticator.State.AccessToken;
                     googleUser.RefreshToken = authenticator.State.RefreshToken;
                     googleUser.UserPermissions = paServiceClient.GetUserPermissions(

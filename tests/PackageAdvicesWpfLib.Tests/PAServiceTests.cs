@@ -72,7 +72,10 @@ namespace PackageAdvicesWpfLib.Tests
             Assert.True(client.SubmitTableAdvice("creator", null, Google, string.Empty, new List<string> { "File", "Registry" }, NewAdvice()));
 
             var moderator = new GoogleUser { AccessToken = "moderator" };
-            var pending = Assert.Single(new EditAdviceListViewModel(client, moderator) { TabName = "Not moderated list" }.Tips);
+            var pendingList = new EditAdviceListViewModel(client, moderator) { TabName = "Not moderated list" };
+            Assert.False(pendingList.ApproveAdviceCommand.CanExecute(null));
+            var pending = pendingList.SelectedAdvice = Assert.Single(pendingList.Tips);
+            Assert.True(pendingList.ApproveAdviceCommand.CanExecute(null));
             pending.Description = "Keep keys short and unique.";
             Assert.True(client.ApproveTableAdvice(moderator.AccessToken, null, Google, string.Empty, pending));
             Assert.Empty(new EditAdviceListViewModel(client, moderator).Tips);
