@@ -176,7 +176,7 @@ namespace PackageAdvicesWpfLib.ViewModel
                         mv.Items.Add(addAdviceVm);
                         SelectedIndex = mv.Items.Count - 1;
                         mv.LoadIndicatorVisibility = Visibility.Hidden;
-                    }), new object[0]);
+                    }));
                 }
                 else
                 {
@@ -184,7 +184,7 @@ namespace PackageAdvicesWpfLib.ViewModel
                     {
                         mv.LoadIndicatorVisibility = Visibility.Hidden;
                         MessageBox.Show(Application.Current.MainWindow, "You don't have permissions to add advice.");
-                    }), new object[0]);
+                    }));
                 }
             });
         }
@@ -215,7 +215,7 @@ namespace PackageAdvicesWpfLib.ViewModel
                         mv.Items.Add(notModeratedListListVm);
                         SelectedIndex = mv.Items.Count - 1;
                         mv.LoadIndicatorVisibility = Visibility.Hidden;
-                    }), new object[0]);
+                    }));
                 }
                 else
                 {
@@ -223,7 +223,7 @@ namespace PackageAdvicesWpfLib.ViewModel
                     {
                         mv.LoadIndicatorVisibility = Visibility.Hidden;
                         MessageBox.Show(Application.Current.MainWindow, "You don't have permissions to edit advices.");
-                    }), new object[0]);
+                    }));
                 }
             });
         }
@@ -261,7 +261,7 @@ namespace PackageAdvicesWpfLib.ViewModel
                         Items.Add(editAdviceVm);
                         SelectedIndex = Items.Count - 1;
                         LoadIndicatorVisibility = Visibility.Hidden;
-                    }), new object[0]);
+                    }));
                 }
                 else
                 {
@@ -269,7 +269,7 @@ namespace PackageAdvicesWpfLib.ViewModel
                     {
                         LoadIndicatorVisibility = Visibility.Hidden;
                         MessageBox.Show(Application.Current.MainWindow, "You don't have permissions to edit advice.");
-                    }), new object[0]);
+                    }));
                 }
             });
         }
@@ -283,7 +283,7 @@ namespace PackageAdvicesWpfLib.ViewModel
                 {
                     items.Remove(loginTab);
                 }
-            }), new object[0]);
+            }));
         }
 
         private bool SelectLoginPageIfOpened()
@@ -295,7 +295,7 @@ namespace PackageAdvicesWpfLib.ViewModel
                 {
                     SelectedIndex = loginPageIdx;
                 }
-            }), new object[0]);
+            }));
 
             return loginPageIdx > -1;
         }
@@ -306,7 +306,7 @@ namespace PackageAdvicesWpfLib.ViewModel
             Application.Current.Dispatcher.BeginInvoke(new Action(() =>
             {
                 SelectedIndex = itemIdx;
-            }), new object[0]);
+            }));
         }
 
         private void UpdateMsiTables(MainViewModel mv)
@@ -357,7 +357,7 @@ namespace PackageAdvicesWpfLib.ViewModel
                     LoginUrl = url
                 });
                 SelectedIndex = Items.Count - 1;
-            }), new object[0]);
+            }));
         }
 
         private static class ClientCredentials
