@@ -207,12 +207,12 @@ namespace PackageAdvicesWpfLib.ViewModel
                 {
                     Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                     {
-                        var notModeratedListListVm = new EditAdviceListViewModel(paServiceClient, CurrentUser)
+                        var notModeratedListVm = new EditAdviceListViewModel(paServiceClient, CurrentUser)
                         {
                             TabName = "Not moderated list",
                         };
 
-                        mv.Items.Add(notModeratedListListVm);
+                        mv.Items.Add(notModeratedListVm);
                         SelectedIndex = mv.Items.Count - 1;
                         mv.LoadIndicatorVisibility = Visibility.Hidden;
                     }));
@@ -394,18 +394,9 @@ namespace PackageAdvicesWpfLib.ViewModel
 
         public void OnShowTips(List<FindAdviceResult> tips)
         {
-            var tipsAvailable = Items;
-
             tips.ForEach(t =>
             {
-                var newTab = tipsAvailable.FirstOrDefault(ta =>
-                {
-                    if (ta.TabName.Equals(t.HeaderText, StringComparison.InvariantCultureIgnoreCase))
-                    {
-                        return true;
-                    }
-                    return false;
-                });
+                var existingTab = Items.FirstOrDefault(ta => ta.TabName.Equals(t.HeaderText, StringComparison.InvariantCultureIgnoreCase));
 
                 var newTabVm = new ShowTableTipsViewModel
                 {
@@ -413,16 +404,16 @@ namespace PackageAdvicesWpfLib.ViewModel
                     Tips = t.Tips
                 };
 
-                if (newTab == null)
+                if (existingTab == null)
                 {
-                    tipsAvailable.Add(newTabVm);
+                    Items.Add(newTabVm);
                 }
                 else
                 {
-                    var newTabIdx = tipsAvailable.IndexOf(newTab);
-                    if (newTabIdx >= 0)
+                    var existingTabIdx = Items.IndexOf(existingTab);
+                    if (existingTabIdx >= 0)
                     {
-                        tipsAvailable[newTabIdx] = newTabVm;
+                        Items[existingTabIdx] = newTabVm;
                     }
                 }
 
